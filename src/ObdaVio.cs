@@ -233,7 +233,7 @@ namespace ObleZa.SilentHunter5
       }
       
       string fullpath = sh5installpath + userchartspath + "\\" + userchartsfilename;
-      List<string> existing_files = Directory.GetFiles(sh5installpath + userchartspath, userchartsfilename + "*" + userchartsextension, SearchOption.TopDirectoryOnly).ToList();
+      List<string> existing_files = Directory.Exists(sh5installpath + userchartspath) ? Directory.GetFiles(sh5installpath + userchartspath, userchartsfilename + "*" + userchartsextension, SearchOption.TopDirectoryOnly).ToList() : new List<string>();
       int idx;
       
       // Removing an entry shifts the rest left, so idx is stepped back to look at the same slot
@@ -248,8 +248,8 @@ namespace ObleZa.SilentHunter5
         }
         
         // The search pattern can match extensions that merely begin with .TDW, so the exact last
-        // extension is checked again here. The comparison is case-sensitive.
-        if(existing_files[idx].Substring(existing_files[idx].LastIndexOf('.')) != userchartsextension)
+        // extension is checked again here, ignoring case as the search does.
+        if(existing_files[idx].Substring(existing_files[idx].LastIndexOf('.')).ToUpper() != userchartsextension)
         {
           existing_files.RemoveAt(idx);
           --idx;
@@ -387,9 +387,8 @@ namespace ObleZa.SilentHunter5
                   }
 
                   // name and filename start as null, not "", so a chart without a Name= or
-                  // Filename= line passes this test. It then fails later when the dictionary key
-                  // or the path is used, and the catch ends all parsing.
-                  if(name != "" && filename != "")
+                  // Filename= line is skipped here like one with an empty value.
+                  if(false == string.IsNullOrEmpty(name) && false == string.IsNullOrEmpty(filename))
                   {
                     if(categories != null)
                     {
@@ -722,6 +721,11 @@ namespace ObleZa.SilentHunter5
           }
           catch(Exception exception)
           {
+            if(fs != null)
+            {
+              fs.Close();
+            }
+            
             Trace.WriteLine("Exception while reading image data from " + imagepath + ". Exception is " + exception.Message);
           }
         }

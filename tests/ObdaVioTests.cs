@@ -117,6 +117,12 @@ namespace Tests
       MenuItemWrapper grid = slots.Single(slot => slot.Height == 60);
       Assert.Equal(92f, grid.Controls.OfType<StaticBitmapsArrayWrapper>().Single().Width);
       Assert.Equal(File.ReadAllBytes(Path.Combine(gamefolder, "data", "UserCharts", "grid.dds")), File.ReadAllBytes(Path.Combine(gamefolder, "data", "Menu", "Gui", "usercharts", grid.Name + ".dds")));
+
+      // With no UserCharts folder the module still starts, with only the empty Default category.
+      Directory.Delete(Path.Combine(gamefolder, "data", "UserCharts"), true);
+      Start();
+      Assert.Equal(new[] { "x Default" }, Listed("Categories"));
+      Assert.Empty(LoadedSlots());
     }
 
     [Fact]
