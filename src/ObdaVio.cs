@@ -345,7 +345,7 @@ namespace ObleZa.SilentHunter5
       }
 
       // Now, read the file format in and create accordingly
-      int chart_number = -1, numberofcharts = 0;
+      int line_number = -1, numberofcharts = 0;
       string category = null, name = null, filename = null, tooltip = null, line = "", size_or_position_or_other_string = "";
       Size chart_size = new Size(0, 0);
       Point chart_position = new Point(0, 0);
@@ -362,12 +362,11 @@ namespace ObleZa.SilentHunter5
           // [Chart] or [ENDCHART] header is reached.
           filtered_lines.Add("[ENDCHART]");
           
-          // The loop index is reused to hold the line number. When a chart is committed it is
-          // moved back one line so the same header line is read again and then starts the next
-          // chart.
-          for(chart_number = 0; chart_number < filtered_lines.Count; chart_number++)
+          // When a chart is committed the line number is moved back one line so the same header
+          // line is read again and then starts the next chart.
+          for(line_number = 0; line_number < filtered_lines.Count; line_number++)
           {
-            line = filtered_lines[chart_number];
+            line = filtered_lines[line_number];
 
             if(line.StartsWith("["))
             {
@@ -378,7 +377,7 @@ namespace ObleZa.SilentHunter5
                 if(readingfornewcharts == true)
                 {
                   readingfornewcharts = false; // Turn off reading for new chart
-                  chart_number -= 1; // Go back one line so that [Chart] and [ENDCHART] can be re-read
+                  line_number -= 1; // Go back one line so that [Chart] and [ENDCHART] can be re-read
                   
                   if(false == categories.ContainsKey(category))
                   {
