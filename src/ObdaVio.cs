@@ -430,8 +430,7 @@ namespace ObleZa.SilentHunter5
                           
                           // Both sides are grown by the same amount so the aspect ratio's
                           // difference is kept and the smaller side reaches the minimum. For
-                          // example, 40x100 becomes 60x120. Both branches use sbma_min_width as
-                          // the target, which works only while the two minimums are equal.
+                          // example, 40x100 becomes 60x120.
                           if(chart_size.Width < sbma_min_width || chart_size.Height < sbma_min_height)
                           {
                             int small_side = chart_size.Width, sbma_min_small_side = (int)sbma_min_width;
@@ -439,7 +438,7 @@ namespace ObleZa.SilentHunter5
                             if(chart_size.Height < small_side)
                             {
                               small_side = chart_size.Height;
-                              sbma_min_small_side = (int)sbma_min_width;
+                              sbma_min_small_side = (int)sbma_min_height;
                             }
                             
                             small_side = sbma_min_small_side - small_side;
