@@ -1234,11 +1234,10 @@ namespace ObleZa.SilentHunter5
           sbma_handle = sbma.AddMoveFixedSizeHandle();
           sbma_handle.SetSnapParent(sbma, MenuItemWrapper.LocationPresets.TopLeft);
 
-          SizeF original_size = sbma.Size;
           // The handle is made smaller than the group by 3.5 handle sizes and centred. With
           // handle_size 10 that is 35 pixels, offset 17.5 each way, leaving room for the size
           // handles.
-          SizeF new_size = new SizeF(original_size.Width-(handle_size*3+handle_size/2), sbma.Size.Height-(handle_size*3+handle_size/2)); // To make room for the corner and size handles sbma handles
+          SizeF new_size = new SizeF(sbma.Size.Width-(handle_size*3+handle_size/2), sbma.Size.Height-(handle_size*3+handle_size/2)); // To make room for the corner and size handles sbma handles
           sbma_handle.Resizability = MenuItemWrapper.ResizabilityTypes.NotResizable;
           sbma_handle.MinimumSize = new SizeF(sbma_handle_min_width, sbma_handle_min_height);
           sbma_handle.Resize(new_size.Width, new_size.Height, false);
