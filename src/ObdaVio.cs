@@ -815,11 +815,11 @@ namespace ObleZa.SilentHunter5
       
       CheckBoxWrapper cb = null;
       
-      foreach(MenuItemWrapper previouscb in usercategorieslb.Controls)
+      foreach(MenuItemWrapper control in usercategorieslb.Controls)
       {
-        if(previouscb is CheckBoxWrapper)
+        if(control is CheckBoxWrapper)
         {
-          cb = (CheckBoxWrapper)previouscb;
+          cb = (CheckBoxWrapper)control;
 
           if(cb.IsChecked == true)
           {
@@ -844,11 +844,11 @@ namespace ObleZa.SilentHunter5
 
       CheckBoxWrapper cb = null;
       
-      foreach(MenuItemWrapper newcb in usercategorieslb.Controls)
+      foreach(MenuItemWrapper control in usercategorieslb.Controls)
       {
-        if(newcb is CheckBoxWrapper)
+        if(control is CheckBoxWrapper)
         {
-          cb = (CheckBoxWrapper)newcb;
+          cb = (CheckBoxWrapper)control;
 
           if(cb.IsChecked == true)
           {
@@ -907,33 +907,33 @@ namespace ObleZa.SilentHunter5
         // Rebuilds the charts list from the clicked category; each chart's own tick state is
         // carried over from UserChart.IsChecked.
         userchartslb.ClearAllContents();
-        UserChart newuserchart = null;
+        UserChart userchart = null;
         
         foreach(string chartname in categories[name].Keys)
         {
-          newuserchart = categories[name][chartname];
+          userchart = categories[name][chartname];
           
-          if(newuserchart != null)
+          if(userchart != null)
           {
-            AddNewChartToGame(ref newuserchart, true);
+            AddNewChartToGame(ref userchart, true);
           }
         }
       }
       else
       {
-        CheckBoxWrapper newcb = null;
+        CheckBoxWrapper storedcb = null;
         
-        foreach(MenuItemWrapper storedcb in userchartslb.Controls)
+        foreach(MenuItemWrapper control in userchartslb.Controls)
         {
-          if(storedcb is CheckBoxWrapper)
+          if(control is CheckBoxWrapper)
           {
-            newcb = (CheckBoxWrapper)storedcb;
+            storedcb = (CheckBoxWrapper)control;
       
             // Handlers are detached before deletion is queued for the end of the frame, so a
             // removed checkbox no longer calls back in the meantime.
-            newcb.Clicked -= new INativeClassWrapper.ParametrizedEventDelegate(cb_Clicked);
-            newcb.MouseIn -= new INativeClassWrapper.ParametrizedEventDelegate(cb_MouseIn);
-            menu.DeleteItemOnEndOfFrame(storedcb);
+            storedcb.Clicked -= new INativeClassWrapper.ParametrizedEventDelegate(cb_Clicked);
+            storedcb.MouseIn -= new INativeClassWrapper.ParametrizedEventDelegate(cb_MouseIn);
+            menu.DeleteItemOnEndOfFrame(control);
           }
         }
       }
