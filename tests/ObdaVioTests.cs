@@ -97,7 +97,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J1_LoadsEveryChartFileAtStart()
+    public void LoadsEveryChartFileAtStart()
     {
       WriteDds("grid.dds", 64, 32);
       WriteFile("UserChart1.TDW", "[Chart]\nName=Grid\nFilename=grid.dds\nSize=-1,-1\nToolTip=Grid tip\n[Chart]\nCategory=Maps\nName=Coast\nFilename=chart.dds\nSize=100,80\nPosition=5,6\nToolTip=Coast tip\n");
@@ -126,7 +126,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J2_ChoosingACategoryListsItsCharts()
+    public void ChoosingACategoryListsItsCharts()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "100,100") + Chart("Coast", "100,100", "Category=Maps\n") + Chart("Reef", "100,100", "Category=Maps\n"));
       Start();
@@ -137,7 +137,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J3_TickingAChartShowsItAndTheTickIsKept()
+    public void TickingAChartShowsItAndTheTickIsKept()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "100,100") + Chart("Rose", "100,100") + Chart("Coast", "100,100", "Category=Maps\n"));
       Start();
@@ -155,7 +155,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J4_PointingAtTheEntryOfAShownChartRaisesIt()
+    public void PointingAtTheEntryOfAShownChartRaisesIt()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "100,100") + Chart("Rose", "100,100") + Chart("Reef", "100,100"));
       Start();
@@ -169,7 +169,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J5_ADraggableChartGetsAMoveHandle()
+    public void ADraggableChartGetsAMoveHandle()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "200,100", "Draggable=1\n"));
       Start();
@@ -183,7 +183,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J6_ASizeableChartResizesByItsHandlesAndByTheWheelOverIt()
+    public void ASizeableChartResizesByItsHandlesAndByTheWheelOverIt()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "200,100", "Draggable=1\nSizeable=1\n"));
       Start();
@@ -206,7 +206,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J7_ShowChartsShowsOnlyTickedCharts()
+    public void ShowChartsShowsOnlyTickedCharts()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "100,100") + Chart("Rose", "100,100"));
       ObdaVio obdavio = Start();
@@ -224,7 +224,7 @@ namespace Tests
     }
 
     [Fact]
-    public void J8_AfterDestroyTheWheelNoLongerResizes()
+    public void AfterDestroyTheWheelNoLongerResizes()
     {
       WriteFile("UserChart1.TDW", Chart("Grid", "200,100", "Sizeable=1\n"));
       ObdaVio obdavio = Start();
